@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 public class VersionChecker : MonoBehaviour
 {
     public string versionA;
+    public string versionURL = "https://updates.example/lmo/version.txt";
     void Start()
     {
         StartCoroutine(VersionCheck());
@@ -22,7 +23,7 @@ public class VersionChecker : MonoBehaviour
        /// </summary>
        private IEnumerator VersionCheck() {
         yield return new WaitForSeconds(1.5f);
-        WWW www = new WWW("https://updates.example/lmo/version.txt");
+        WWW www = new WWW(versionURL);
         yield return www;
         // Any difference, including extra whitespace or a failed download, loads the UpdateEM
         // scene.
