@@ -10,7 +10,7 @@ using Xunit;
 public abstract class World
 {
     protected static readonly UpdateServer server = new(Game.version);
-    protected Realtime realtime;
+    protected readonly Realtime realtime;
 
     protected World()
     {
@@ -19,15 +19,18 @@ public abstract class World
         Game.Register();
         SceneManager.LoadScene("Lobby");
         Host.Frame();
-        realtime = GameObject.Find("Realtime").GetComponent<Realtime>();
+        realtime = Find<Realtime>("Realtime");
     }
 
     protected static void Frames(float seconds)
     {
-        for (float end = Time.time + seconds; Time.time < end;) Host.Frame();
+        for (float end = Time.time + seconds; Time.time < end && Host.Frame();) { }
     }
 
     protected static T Find<T>(string name) => GameObject.Find(name).GetComponent<T>();
+    protected static void Trigger(string name, string message, Component other) => GameObject.Find(name).SendMessage(message, other);
+    protected static void Near(Vector3 expected, Vector3 actual) =>
+        Assert.True(System.Numerics.Vector3.Distance(expected, actual) < 0.05f, $"expected {expected}, got {actual}");
 
     /// <summary>Connects, and runs the first frame of the local player.</summary>
     protected PlayerController Join()
