@@ -15,7 +15,6 @@ namespace Normal.Realtime
         public static readonly Dictionary<string, Func<GameObject>> prefabs = new();
         internal Room room;
         public int clientID { get; private set; } = -1;
-        public bool connected => room != null;
         public event Action<Realtime> didConnectToRoom, didDisconnectFromRoom;
 
         public struct InstantiateOptions
