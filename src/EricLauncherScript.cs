@@ -64,8 +64,8 @@ public class EricLauncherScript : MonoBehaviour
                 // Force goes to the first grandchild's Rigidbody along the camera's look
                 // direction, 40000 units in one call.
                 ragdoll.transform.GetChild(0).transform.GetChild(0).GetComponent<Rigidbody>().AddForce(Camera.main.transform.forward * 40000f);
-                // Local Destroy after 15 seconds removes this client's instance of the ragdoll.
-                Destroy(ragdoll, 15f);
+                // After 15 seconds the ragdoll is destroyed on every client.
+                StartCoroutine(destroyer(ragdoll));
                 StartCoroutine(timeouter());
                 canSchies = false;
                 }
@@ -114,5 +114,10 @@ public class EricLauncherScript : MonoBehaviour
         // Yielding a float waits one frame, not 0.05 seconds.
         yield return .05f;
         canSchies = true;
+    }
+
+    private IEnumerator destroyer(GameObject ragdoll) {
+        yield return new WaitForSeconds(15f);
+        Realtime.Destroy(ragdoll);
     }
 }

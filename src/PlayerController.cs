@@ -230,9 +230,8 @@ public class PlayerController : MonoBehaviour
             StartCoroutine(StubsVelocityZ(characterController.velocity.z));
             pt.SetPlayermovemode(playerMoveMode);
 
-            // A knock flag on PT_Script switches to the ragdoll; each frame while set starts
-            // another knockout.
-            if(GetComponent<PT_Script>()._isknocked == true) {
+            // A knock flag on PT_Script switches to the ragdoll, unless a knockout already shows it.
+            if(GetComponent<PT_Script>()._isknocked == true && ragModel.activeSelf == false) {
                 StartKnockout();
             }
 

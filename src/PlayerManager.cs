@@ -21,7 +21,8 @@ public class PlayerManager : MonoBehaviour
     public GameObject startMenuCamera;
 
     public void Start() {
-        // Keeps the manager alive through the reload done on disconnect.
+        // Keeps the manager alive through scene loads; on disconnect it goes, as the reload brings
+        // a new one.
         DontDestroyOnLoad(gameObject);
     }
     
@@ -49,6 +50,7 @@ public class PlayerManager : MonoBehaviour
         Cursor.lockState = CursorLockMode.None;
         Cursor.visible = true;
         // Reloading the active scene returns to the start state with the cursor freed.
+        Destroy(gameObject);
         SceneManager.LoadScene(SceneManager.GetActiveScene().buildIndex);
     }
 }

@@ -17,7 +17,7 @@ public class ddplayer : MonoBehaviour
     void Update()
     {
         MovePlayer();
-        if(Input.GetKey("space")) {
+        if(Input.GetKeyDown("space")) {
             Jump();
         }
     }
@@ -29,8 +29,7 @@ public class ddplayer : MonoBehaviour
     }
 
     private void Jump() {
-        // Jump replaces the whole velocity, dropping horizontal speed for that frame; holding
-        // space keeps resetting it.
+        // Jump replaces the whole velocity, dropping horizontal speed for that frame.
         _playerRigidbody.velocity = new Vector3(0, jumpPower, 0);
     }
 }

@@ -54,6 +54,9 @@ namespace Normal.Realtime
             var caller = options.useInstance ?? Room.rooms.Values.SelectMany(r => r.clients).First();
             return caller.room.Spawn(prefabName, position, rotation, options, caller);
         }
+
+        /// <summary>Destroys every client's copy of a spawned object.</summary>
+        public static void Destroy(GameObject obj) => obj.GetComponent<RealtimeView>().realtime.room.Despawn(obj);
     }
 
     /// <summary>An owner id that every copy of one object shares.</summary>
@@ -110,6 +113,13 @@ namespace Normal.Realtime
                 foreach (var other in s.copies.Values) UnityEngine.Object.Destroy(other);
                 spawned.Remove(s);
             }
+        }
+
+        internal void Despawn(GameObject copy)
+        {
+            var s = spawned.First(s => s.copies.ContainsValue(copy));
+            foreach (var c in s.copies.Values) UnityEngine.Object.Destroy(c);
+            spawned.Remove(s);
         }
 
         internal GameObject Spawn(string prefab, Vector3 position, Quaternion rotation, Realtime.InstantiateOptions options, Realtime caller)

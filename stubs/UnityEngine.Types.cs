@@ -88,6 +88,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKey(string name) => GetKey(Enum.Parse<KeyCode>(name, true));
         public static bool GetKeyDown(KeyCode key) => pressed.Contains(key);
+        public static bool GetKeyDown(string name) => GetKeyDown(Enum.Parse<KeyCode>(name, true));
         public static bool GetMouseButtonDown(int button) => clicked.Contains(button);
         public static bool GetButton(string buttonName) => buttonName == "Jump" && GetKey(KeyCode.Space);
         public static float GetAxisRaw(string axisName) => GetAxis(axisName);

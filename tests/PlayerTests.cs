@@ -17,14 +17,15 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J2_leaving_frees_the_cursor_and_reloads_the_scene_but_the_manager()
+    public void J2_leaving_frees_the_cursor_and_reloads_the_scene_with_one_manager()
     {
         var player = Join();
         var cat = GameObject.Find("Cat");
         realtime.Disconnect();
+        Host.Frame();
         Assert.Equal((CursorLockMode.None, true), (Cursor.lockState, Cursor.visible));
-        Assert.False(player.gameObject || cat);
-        Assert.True(realtime.gameObject && GameObject.Find("Cat"));
+        Assert.False(player.gameObject || cat || realtime.gameObject);
+        Assert.True(GameObject.Find("Realtime") && GameObject.Find("Cat"));
     }
 
     [Fact]
@@ -127,6 +128,9 @@ public class PlayerTests : World
         Assert.True(player.ragModel.activeSelf);
         Frames(0.3f);
         Assert.True(player.normModel.activeSelf && !player.ragModel.activeSelf && !player.pt._isknocked);
+        player.pt._isknocked = true;
+        Frames(1);
+        Assert.True(player.ragModel.activeSelf);
     }
 
     [Fact]

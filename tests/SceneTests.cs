@@ -9,7 +9,10 @@ public class SceneTests : World
     [Fact]
     public void J10_the_launcher_is_picked_up_fires_a_ragdoll_and_is_dropped()
     {
+        var copies = new System.Collections.Generic.List<GameObject>();
+        Realtime.prefabs["Ragdoll Body"] = () => { copies.Add(Game.RagdollBody()); return copies[^1]; };
         var player = Join();
+        OtherPlayer("SamplePlayer");
         var launcher = Find<EricLauncherScript>("Launcher");
         player.characterController.isGrounded = true;
         Trigger("Launcher", "OnTriggerEnter", player.characterController);
@@ -26,7 +29,7 @@ public class SceneTests : World
         Near(muzzle, ragdoll.transform.position);
         Near(player.playerCamera.transform.forward * 800, ragdoll.transform.GetChild(0).GetChild(0).GetComponent<Rigidbody>().velocity);
         Frames(15);
-        Assert.False(ragdoll);
+        Assert.Equal(new[] { false, false }, copies.Select(copy => (bool)copy));
         Input.Click(1);
         Host.Frame();
         Assert.False(launcher.hasInHand || launcher.GetComponent<Rigidbody>().isKinematic);
@@ -131,8 +134,12 @@ public class SceneTests : World
         Host.Frame();
         Near(new Vector3(-17, -3, 0), body.velocity);
         Input.held.Add(KeyCode.Space);
+        Input.Press(KeyCode.Space);
         Host.Frame();
         Near(new Vector3(0, 10, 0), body.velocity);
+        body.velocity = new Vector3(0, -3, 0);
+        Host.Frame();
+        Assert.Equal(-3, body.velocity.y);
     }
 
     [Fact]
