@@ -110,15 +110,15 @@ namespace Normal.Realtime
                 bool owned = s.copies.Values.First().GetComponent<RealtimeView>().owner == client.clientID;
                 if (s.copies.Remove(client, out var copy)) UnityEngine.Object.Destroy(copy);
                 if (!(owned && s.destroyWhenOwnerLeaves) && s.copies.Count > 0) continue;
-                foreach (var other in s.copies.Values) UnityEngine.Object.Destroy(other);
-                spawned.Remove(s);
+                Despawn(s);
             }
         }
 
-        internal void Despawn(GameObject copy)
+        internal void Despawn(GameObject copy) => Despawn(spawned.First(s => s.copies.ContainsValue(copy)));
+
+        void Despawn(Spawned s)
         {
-            var s = spawned.First(s => s.copies.ContainsValue(copy));
-            foreach (var c in s.copies.Values) UnityEngine.Object.Destroy(c);
+            foreach (var copy in s.copies.Values) UnityEngine.Object.Destroy(copy);
             spawned.Remove(s);
         }
 
