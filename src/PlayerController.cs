@@ -226,8 +226,8 @@ public class PlayerController : MonoBehaviour
             // Extra rotation aligns the head bone's axes with the camera.
             head.Rotate(0,90,-90);
             // Velocities are published 0.2 seconds late and a new coroutine starts every frame.
-            StartCoroutine(StubsVelocityX(characterController.velocity.x));
-            StartCoroutine(StubsVelocityZ(characterController.velocity.z));
+            StartCoroutine(PublishVelocityX(characterController.velocity.x));
+            StartCoroutine(PublishVelocityZ(characterController.velocity.z));
             pt.SetPlayermovemode(playerMoveMode);
 
             // A knock flag on PT_Script switches to the ragdoll, unless a knockout already shows it.
@@ -272,12 +272,12 @@ public class PlayerController : MonoBehaviour
         }
     }
 
-    private IEnumerator StubsVelocityX(float velocityX) {
+    private IEnumerator PublishVelocityX(float velocityX) {
             yield return new WaitForSeconds(.2f);
             pt.SetVelocityX(velocityX);
     }
 
-    private IEnumerator StubsVelocityZ(float velocityZ) {
+    private IEnumerator PublishVelocityZ(float velocityZ) {
             yield return new WaitForSeconds(.2f);
             pt.SetVelocityZ(velocityZ);
     }
