@@ -5,7 +5,7 @@ using Xunit;
 public class PlayerTests : World
 {
     [Fact]
-    public void J1_joining_spawns_the_named_player_and_hides_the_menu()
+    public void Joining_spawns_the_named_player_and_hides_the_menu()
     {
         var music = Find<AudioSource>("Menu Music");
         var menuCamera = GameObject.Find("Start Menu Camera");
@@ -17,7 +17,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J2_leaving_frees_the_cursor_and_reloads_the_scene_with_one_manager()
+    public void Leaving_frees_the_cursor_and_reloads_the_scene_with_one_manager()
     {
         var player = Join();
         var cat = GameObject.Find("Cat");
@@ -29,7 +29,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J3_the_local_player_takes_the_camera_tags_layer_and_cursor()
+    public void The_local_player_takes_the_camera_tags_layer_and_cursor()
     {
         var player = Join();
         Assert.True(player.playerCamera.GetComponent<AudioListener>().enabled);
@@ -41,7 +41,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J4_keys_and_mouse_move_turn_and_animate_the_player()
+    public void Keys_and_mouse_move_turn_and_animate_the_player()
     {
         var player = Join();
         player.characterController.isGrounded = true;
@@ -71,7 +71,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J5_falling_below_the_day_or_night_height_resets_the_player()
+    public void Falling_below_the_day_or_night_height_resets_the_player()
     {
         var player = Join();
         player.transform.position = new Vector3(3, -46, 0);
@@ -88,7 +88,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J6_the_name_move_mode_and_velocity_arrive_in_the_other_clients_copy()
+    public void The_name_move_mode_and_velocity_arrive_in_the_other_clients_copy()
     {
         var player = Join();
         OtherPlayer("SamplePlayer");
@@ -102,7 +102,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J7_a_remote_copy_animates_from_the_model_and_shows_the_owners_name()
+    public void A_remote_copy_animates_from_the_model_and_shows_the_owners_name()
     {
         Join();
         var other = OtherPlayer("samplePLAYER");
@@ -117,7 +117,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J8_a_knockout_shows_the_ragdoll_for_five_seconds()
+    public void A_knockout_shows_the_ragdoll_for_five_seconds()
     {
         var player = Join();
         player.pt._isknocked = true;
@@ -134,7 +134,7 @@ public class PlayerTests : World
     }
 
     [Fact]
-    public void J9_Q_cycles_the_quality_level()
+    public void Q_cycles_the_quality_level()
     {
         Join();
         var levels = Enumerable.Range(0, 3).Select(_ => { Input.Press(KeyCode.Q); Host.Frame(); return QualitySettings.GetQualityLevel(); });

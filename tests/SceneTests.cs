@@ -7,7 +7,7 @@ using Xunit;
 public class SceneTests : World
 {
     [Fact]
-    public void J10_the_launcher_is_picked_up_fires_a_ragdoll_and_is_dropped()
+    public void The_launcher_is_picked_up_fires_a_ragdoll_and_is_dropped()
     {
         var copies = new System.Collections.Generic.List<GameObject>();
         Realtime.prefabs["Ragdoll Body"] = () => { copies.Add(Game.RagdollBody()); return copies[^1]; };
@@ -36,7 +36,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J11_a_ragdoll_requests_ownership_of_its_parts()
+    public void A_ragdoll_requests_ownership_of_its_parts()
     {
         Join();
         var body = Realtime.Instantiate("Ragdoll Body", Vector3.zero, Quaternion.identity, new Realtime.InstantiateOptions());
@@ -45,7 +45,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J12_the_cat_meows_while_a_player_is_inside()
+    public void The_cat_meows_while_a_player_is_inside()
     {
         var player = Join();
         var meow = Find<BlehCatScript>("Cat").meow;
@@ -56,7 +56,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J13_the_application_quits_seven_seconds_after_the_close_out()
+    public void The_application_quits_seven_seconds_after_the_close_out()
     {
         Find<CloseOut>("Close Out").StartCoroutine("CloseOutC");
         Frames(6.9f);
@@ -66,7 +66,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J14_only_the_exact_version_keeps_the_lobby()
+    public void Only_the_exact_version_keeps_the_lobby()
     {
         var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         closed.Start();
@@ -84,7 +84,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J15_the_sprite_follows_the_loudness_at_the_playhead()
+    public void The_sprite_follows_the_loudness_at_the_playhead()
     {
         var loudness = Find<audloudness>("Loudness Sprite");
         Frames(0.1f);
@@ -96,7 +96,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J16_the_coffee_machine_freezes_the_player_until_the_minigame_is_gone()
+    public void The_coffee_machine_freezes_the_player_until_the_minigame_is_gone()
     {
         var player = Join();
         Trigger("CoffeMachine", "OnTriggerEnter", player.characterController);
@@ -110,7 +110,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J17_reaching_the_goal_unloads_the_minigame()
+    public void Reaching_the_goal_unloads_the_minigame()
     {
         SceneManager.LoadScene("Super Gario", LoadSceneMode.Additive);
         var gario = GameObject.Find("Gario");
@@ -124,7 +124,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J18_the_minigame_player_runs_and_jumps()
+    public void The_minigame_player_runs_and_jumps()
     {
         SceneManager.LoadScene("Super Gario", LoadSceneMode.Additive);
         var body = Find<Rigidbody>("Gario");
@@ -143,7 +143,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J19_the_disco_light_keeps_changing_colour_and_rotation()
+    public void The_disco_light_keeps_changing_colour_and_rotation()
     {
         var light = Find<Light>("Disco Light");
         Frames(1.1f);
@@ -155,7 +155,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J20_the_name_tag_turns_away_from_the_main_camera()
+    public void The_name_tag_turns_away_from_the_main_camera()
     {
         GameObject.Find("Start Menu Camera").SetActive(false);
         var tag = Game.PlayerObject().GetComponentInChildren<nameTagStyleScript>().transform;
@@ -169,7 +169,7 @@ public class SceneTests : World
     }
 
     [Fact]
-    public void J21_the_portal_turns_the_player_and_moves_it_to_knobl()
+    public void The_portal_turns_the_player_and_moves_it_to_knobl()
     {
         var player = Join();
         Trigger("Portal", "OnTriggerEnter", player.characterController);
